@@ -66,11 +66,16 @@ namespace BrilaLix.InstallerWrapper.Tests
         }
 
         [Fact]
-        public void NothingToStartExitsWithMinusOne()
+        public void NothingStartedExitsWithMinusOne()
         {
+            string dir = PrepareFolder(null);
             string[] output;
 
-            Assert.Equal(255, Run(PrepareFolder(null), "mono", "BrilaLix.InstallerWrapper.exe", out output));
+            Assert.Equal(255, Run(dir, "mono", "BrilaLix.InstallerWrapper.exe", out output));
+
+            // An installer that can't be started: the error box, on a virtual display, is closed with Return.
+            File.WriteAllText(Path.Combine(dir, "BrilaLixInstaller.exe"), "not a program");
+            Assert.Equal(255, Run(dir, "timeout", "60 xvfb-run -a sh -c '(xdotool search --sync --onlyvisible --name \"^OK$\"; xdotool key Return) & mono BrilaLix.InstallerWrapper.exe'", out output));
         }
     }
 }

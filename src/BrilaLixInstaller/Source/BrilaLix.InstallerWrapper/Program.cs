@@ -46,6 +46,7 @@ namespace BrilaLix.InstallerWrapper
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
+                Environment.ExitCode = -1;
                 if (ex.NativeErrorCode == (int)NativeErrorCodes.OPERATION_CANCELLED_BY_USER)
                 {
                     if (!CheckForSilentLaunch())
@@ -62,6 +63,7 @@ namespace BrilaLix.InstallerWrapper
             }
             catch (Exception ex)
             {
+                Environment.ExitCode = -1;
                 MessageBox.Show("Error in Installer\n" + ex);
             }
         }
