@@ -227,7 +227,7 @@ namespace BrilaLix.InstallerWrapper
                         {
                             return null;
                         }
-                        return string.Format("-{0}=\"{1}\"", name, s.TrimEnd('"'));
+                        return string.Format("-{0}=\"{1}\"", name, System.Text.RegularExpressions.Regex.Replace(s.TrimEnd('"'), @"\\+$", "$0$0"));
                     }
                 }
             }
