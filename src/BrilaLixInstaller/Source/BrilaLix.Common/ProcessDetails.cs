@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -29,8 +30,26 @@ namespace BrilaLix.Common
             {
                 ProcessBasicInformation info = new ProcessBasicInformation();
                 int returnLength;
-                NtQueryInformationProcess(Process.GetCurrentProcess().Handle, ProcessBasicInformationClass, ref info, Marshal.SizeOf(info), out returnLength);
-                return Process.GetProcessById(info.InheritedFromUniqueProcessId.ToInt32()).MainModule.FileName;
+                using (Process current = Process.GetCurrentProcess())
+                {
+                    if (NtQueryInformationProcess(current.Handle, ProcessBasicInformationClass, ref info, Marshal.SizeOf(info), out returnLength) < 0)
+                    {
+                        return string.Empty;
+                    }
+                    try
+                    {
+                        using (Process parent = Process.GetProcessById(info.InheritedFromUniqueProcessId.ToInt32()))
+                        {
+                            // A process that started after this one only took over the id of a parent that has exited.
+                            return parent.StartTime <= current.StartTime ? parent.MainModule.FileName : string.Empty;
+                        }
+                    }
+                    catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException || ex is Win32Exception)
+                    {
+                        // The parent has exited, or its main module can't be read (another bitness, no access).
+                        return string.Empty;
+                    }
+                }
             }
         }
 
