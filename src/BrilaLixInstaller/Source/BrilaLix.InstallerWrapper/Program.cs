@@ -27,6 +27,7 @@ namespace BrilaLix.InstallerWrapper
 
         static void Main(string[] args)
         {
+            Environment.ExitCode = -1;      // HandleExit replaces it with the child's exit code; an error leaves it.
             try
             {
                 sArgs = args;
@@ -46,7 +47,6 @@ namespace BrilaLix.InstallerWrapper
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                Environment.ExitCode = -1;
                 if (ex.NativeErrorCode == (int)NativeErrorCodes.OPERATION_CANCELLED_BY_USER)
                 {
                     if (!CheckForSilentLaunch())
@@ -63,7 +63,6 @@ namespace BrilaLix.InstallerWrapper
             }
             catch (Exception ex)
             {
-                Environment.ExitCode = -1;
                 MessageBox.Show("Error in Installer\n" + ex);
             }
         }
