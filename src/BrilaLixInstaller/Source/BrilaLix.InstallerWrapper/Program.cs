@@ -142,12 +142,12 @@ namespace BrilaLix.InstallerWrapper
                 appName64 = md5 = "";
                 int index = fileName.LastIndexOf("native_");
                 string md5FromFileName = fileName.Substring(index).Replace(".exe", "").Replace("native_", "");
-                string[] md5_sstr = md5FromFileName.Split('_');
-                if (md5_sstr.Length > 2)
+                string[] nameParts = md5FromFileName.Split('_');
+                if (nameParts.Length > 2)
                 {
-                    appName64 = md5_sstr[2];
+                    appName64 = nameParts[2];
                 }
-                md5 = md5_sstr[0];
+                md5 = nameParts[0];
             }
             catch
             {
